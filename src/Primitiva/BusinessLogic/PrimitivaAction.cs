@@ -1,0 +1,82 @@
+using Primitiva.Cache;
+using Primitiva.Model;
+using System;
+using System.Text.Json;
+
+namespace Primitiva.BusinessLogic
+{
+    public class PrimitivaAction : IPrimitivaAction
+    {
+        ICache _cache;
+        public object EjecutarPrimitiva(DBContext dbContext, ICache cache, string message)
+        {
+            _cache = cache;
+            var errorResult = new ErrorResult() { ErrorCode = "OPERACIONES-00", ErrorMessage = "Error general" };
+            object result = errorResult;
+            var jsondata = ToJsonDocument(message);
+            if (jsondata != null)
+            {
+                var root = jsondata.RootElement;
+                string sheader = null;
+                string sbody = null;
+                ModelPrimitiva.Header header = null;
+
+                try
+                {
+                    sheader = root.GetProperty("header").ToString();
+                    sbody = root.GetProperty("body").ToString();
+
+                }
+                catch (Exception e)
+                {
+                }
+
+                if (!string.IsNullOrEmpty(sheader))
+                {
+                    object resp = null;
+                    header = JsonSerializer.Deserialize<ModelPrimitiva.Header>(sheader);
+                    if (_cache.Get(header.transactionId + '_' + header.primitive) == null)
+                    {
+                        _cache.Set(header.transactionId + '_' + header.primitive, true, TimeSpan.FromSeconds(60));
+                        try
+                        {
+                            Type type = Type.GetType("Primitiva.BusinessLogicOperacion." + header.primitive);
+                            var _o = (ModelPrimitiva.IPrimitiva)Activator.CreateInstance(type, true);
+                            resp = _o.Execute(dbContext, _cache, header, sbody);
+                        }
+                        catch (Exception e)
+                        {
+                        }
+                        result = resp;
+                    }
+                }
+            }
+            return result;
+        }
+        private JsonDocument ToJsonDocument(string jsonData)
+        {
+            if (string.IsNullOrWhiteSpace(jsonData)) return null;
+
+            jsonData = jsonData.Trim();
+            if ((jsonData.StartsWith("{") && jsonData.EndsWith("}")) || //For object
+                (jsonData.StartsWith("[") && jsonData.EndsWith("]"))) //For array
+            {
+                try
+                {
+                    return JsonDocument.Parse(jsonData);
+                }
+                catch (JsonException jex)
+                {
+                    //Exception in parsing json
+                    return null;
+                }
+            }
+            else
+            {
+                return null;
+            }
+
+
+        }
+    }
+}

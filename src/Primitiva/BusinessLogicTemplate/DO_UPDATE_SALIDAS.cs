@@ -1,0 +1,65 @@
+using Microsoft.AspNetCore.Mvc;
+using Primitiva.ModelPrimitiva;
+using System;
+using System.Linq;
+using Primitiva.Model;
+using System.Text.Json;
+using Primitiva.Cache;
+
+namespace Primitiva.BusinessLogicTemplate
+{
+    public class DO_UPDATE_SALIDAS : IPrimitiva
+    {
+        public object Execute(Model.DBContext dbContext, ICache cache, Header header, string body)
+        {
+            var errorResult = new ErrorResult() { ErrorMessage = "No se puede modificar el parámetro de salida", ErrorCode = "DO_UPDATE_SALIDAS" };
+            object result = errorResult;
+
+            try
+            {
+                Primitiva.Model.TemplateParametro parametro = JsonSerializer.Deserialize<Primitiva.Model.TemplateParametro>(body);
+
+                if (parametro != null && parametro.id != 0)
+                {
+                    var anterior = dbContext.general_templates_parametros.FirstOrDefault(r => r.id.Equals(parametro.id));
+
+                    if (anterior != null)
+                    {
+                        anterior.idParametroContenedor = parametro.idParametroContenedor;
+                        anterior.idTipoDato = parametro.idTipoDato;
+                        anterior.nombre = parametro.nombre;
+                        anterior.descripcion = parametro.descripcion;
+                        anterior.idTemplateRelacionado = parametro.idTemplateRelacionado;
+                        anterior.tipoParametro = "OUTPUT";
+                        anterior.valor = parametro.valor;
+                        anterior.fechaModificacion = DateTime.Now;
+                        anterior.fechaEliminacion = null;
+
+                        dbContext.Entry(anterior).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+                        dbContext.SaveChanges();
+                        result = anterior;
+                    }
+                    else
+                    {
+                        errorResult.ErrorMessage = "el parametro a modificar no existe";
+                        result = errorResult;
+                    }
+
+                }
+                else
+                {
+                    errorResult.ErrorMessage = "el objeto parametro es nulo o su id es cero";
+                    result = errorResult;
+                }
+            }
+            catch (Exception ex)
+            {
+                errorResult.ErrorMessage = ex.Message;
+                result = errorResult;
+            }
+
+            return result;
+
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using Primitiva.Cache;
+using Primitiva.Controle.DevelopTool.RulesEditor.Helpers;
+using Primitiva.Model;
+using Primitiva.ModelPrimitiva;
+using System;
+using System.Text.Json;
+
+namespace Primitiva.BusinessLogicTipoNodo
+{
+    public class DO_CREATE : IPrimitiva
+    {
+        public object Execute(DBContext dbContext, ICache cache, Header header, string body)
+        {
+            ErrorResult errorResult = new ErrorResult
+            {
+                ErrorMessage = "No se puede crear el tipo de nodo",
+                ErrorCode = "DO_CREATE",
+            };
+
+            object result = errorResult;
+
+            try
+            {
+
+                TipoNodo parametro = JsonSerializer.Deserialize<TipoNodo>(body);
+                if(parametro != null && parametro.id == 0 )
+                {
+                    parametro.fechaCreacion = DateTime.Now;
+                    parametro.fechaEliminacion = null;
+                    dbContext.general_tiposnodos.Add(parametro);
+                    dbContext.SaveChanges();
+                    dbContext.Entry(parametro).Reload();
+                    result = parametro;
+                }else
+                {
+                    errorResult.ErrorMessage = "el objeto tipoNodo es nulo o su id no es cero";
+                    result = errorResult;
+                }
+
+            }
+            catch (Exception ex)
+            {
+
+                errorResult.ErrorMessage = ex.Message;
+                result = errorResult;
+            }
+
+
+            return result;
+        }
+    }
+}

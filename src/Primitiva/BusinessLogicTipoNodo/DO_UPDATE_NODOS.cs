@@ -1,0 +1,66 @@
+using Primitiva.Cache;
+using Primitiva.Model;
+using Primitiva.ModelPrimitiva;
+using System;
+using System.Text.Json;
+using System.Linq;
+
+namespace Primitiva.BusinessLogicTipoNodo
+{
+    public class DO_UPDATE_NODOS : IPrimitiva
+    {
+        public object Execute(DBContext dbContext, ICache cache, Header header, string body)
+        {
+            ErrorResult errorResult = new ErrorResult
+            {
+                ErrorMessage = "No se puede modificar el nodo",
+                ErrorCode = "DO_UPDATE_NODOS",
+            };
+
+            object result = errorResult;
+
+            try
+            {
+
+                TipoNodoItem parametro = JsonSerializer.Deserialize<TipoNodoItem>(body);
+                if(parametro != null && parametro.id != 0 )
+                {
+                    TipoNodoItem anterior = dbContext.general_tiposnodos_items.FirstOrDefault(r => r.id.Equals(parametro.id));
+                    if (anterior != null)
+                    {
+                        anterior.descripcion = parametro.descripcion;
+                        anterior.idPrimitiva = parametro.idPrimitiva;
+                        anterior.idTemplate = parametro.idTemplate;
+                        anterior.nombre = parametro.nombre;
+                        anterior.tipoNodo = parametro.tipoNodo;
+                        anterior.tipoNodoFuncional = parametro.tipoNodoFuncional;
+                        anterior.titulo = parametro.titulo;
+                        anterior.fechaModificacion = DateTime.Now;
+                        anterior.fechaEliminacion = null;
+                        dbContext.Entry(anterior).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+                        dbContext.SaveChanges();
+                        result = anterior;
+                    }else
+                    {
+                        errorResult.ErrorMessage = "el nodo a modificar no existe";
+                        result = errorResult;
+                    }
+                }else
+                {
+                    errorResult.ErrorMessage = "el objeto TipoNodoItem es nulo o su id es cero";
+                    result = errorResult;
+                }
+
+            }
+            catch (Exception ex)
+            {
+
+                errorResult.ErrorMessage = ex.Message;
+                result = errorResult;
+            }
+
+
+            return result;
+        }
+    }
+}

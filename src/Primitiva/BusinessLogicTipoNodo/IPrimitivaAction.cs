@@ -1,0 +1,10 @@
+using Primitiva.Model;
+using System;
+
+namespace Primitiva.BusinessLogicTipoNodo
+{
+    public interface IPrimitivaAction
+    {
+        Object EjecutarPrimitiva(DBContext dbContext, Primitiva.Cache.ICache cache, String message);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Primitiva.Helpers
+{
+    public class Parameter
+    {
+        public string tipoDato { get; set; }
+
+        public string valor { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+namespace Primitiva.Model
+{
+  [Serializable]
+  public class ElementType
+  {
+    public string type { get; set; }
+  }
+}

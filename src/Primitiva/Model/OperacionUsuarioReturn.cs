@@ -1,0 +1,16 @@
+using System;
+namespace Primitiva.Model
+{
+  [Serializable]
+  public class OperacionUsuarioReturn
+  {
+    public int id { get; set; }
+    public int idOperacion { get; set; }
+    public int idUsuario { get; set; }
+    public string nombre { get; set; }
+    public ulong excluye { get; set; }
+    public DateTime fechaCreacion { get; set; }
+    public DateTime fechaModificacion { get; set; }
+    public DateTime? fechaEliminacion { get; set; }
+  }
+}

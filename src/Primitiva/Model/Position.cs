@@ -1,0 +1,10 @@
+using System;
+namespace Primitiva.Model
+{
+  [Serializable]
+  public class Position
+  {
+    public float x { get; set; }
+    public float y { get; set; }
+  }
+}
