@@ -25,11 +25,7 @@ namespace PrimitivaOperaciones
         {
             services.AddControllers();
             services.AddDbContext<DBContext>(dbContextOptions => dbContextOptions
-                .UseMySql(Configuration.GetConnectionString("Database"), mySqlOptions =>
-                {
-                    mySqlOptions.ServerVersion(new Version(8, 0, 27), ServerType.MySql);
-                    mySqlOptions.CharSetBehavior(CharSetBehavior.NeverAppend);
-                })
+                .UseMySql(Configuration.GetConnectionString("Database"), ServerVersion.Create(new Version(8, 0, 27), ServerType.MySql))
                 .UseQueryTrackingBehavior(QueryTrackingBehavior.NoTracking), 
                 ServiceLifetime.Scoped,
                 ServiceLifetime.Scoped);

@@ -1,5 +1,6 @@
 using Primitiva.Cache;
 using Primitiva.Model;
+using Primitiva.ModelPrimitiva;
 using System;
 using System.Text.Json;
 

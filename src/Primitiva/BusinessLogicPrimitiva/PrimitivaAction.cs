@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Configuration;
 using Primitiva.Cache;
 using Primitiva.Model;
+using Primitiva.ModelPrimitiva;
 using System;
 using System.Text.Encodings.Web;
 using System.Text.Json;

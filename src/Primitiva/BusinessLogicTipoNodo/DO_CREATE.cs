@@ -1,5 +1,4 @@
 using Primitiva.Cache;
-using Primitiva.Controle.DevelopTool.RulesEditor.Helpers;
 using Primitiva.Model;
 using Primitiva.ModelPrimitiva;
 using System;
