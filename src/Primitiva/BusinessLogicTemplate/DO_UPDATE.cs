@@ -74,7 +74,7 @@ namespace Primitiva.BusinessLogicTemplate
                         }
 
                         //recalcular los parametros - OUTPUT
-                        var patternSalida = " name=\\\"((\\w*)(.\\w+|\\[\\d+\\])+?)\\\"";
+                        var patternSalida = "name=\\\"((\\w*)(.\\w+|\\[\\d+\\])+?)\\\"";
                         var listaSalidas = ModelPrimitiva.GetParameters.Get(anterior.template, patternSalida);
 
                         foreach (var par in listaSalidas)
