@@ -33,9 +33,9 @@ CREATE TABLE IF NOT EXISTS operaciones_nodos (
   campoIteracion VARCHAR(255) NULL,
   script TEXT NULL,
   idOperacionDestino INT NULL,
-  fechaCreacion VARCHAR(12) NULL,
-  fechaModificacion VARCHAR(12) NULL,
-  fechaEliminacion VARCHAR(12) NULL
+  fechaCreacion VARCHAR(19) NULL,
+  fechaModificacion VARCHAR(19) NULL,
+  fechaEliminacion VARCHAR(19) NULL
 ) DEFAULT CHARSET = utf8mb4;
 
 CREATE TABLE IF NOT EXISTS operaciones_conexiones (
@@ -47,9 +47,9 @@ CREATE TABLE IF NOT EXISTS operaciones_conexiones (
   idOperacionNodoDestino INT NOT NULL,
   tipoConexion VARCHAR(255) NULL,
   idTransformador INT NULL,
-  fechaCreacion VARCHAR(12) NULL,
-  fechaModificacion VARCHAR(12) NULL,
-  fechaEliminacion VARCHAR(12) NULL
+  fechaCreacion VARCHAR(19) NULL,
+  fechaModificacion VARCHAR(19) NULL,
+  fechaEliminacion VARCHAR(19) NULL
 ) DEFAULT CHARSET = utf8mb4;
 
 CREATE TABLE IF NOT EXISTS operaciones_nodos_primitivas_parametros (
@@ -57,9 +57,9 @@ CREATE TABLE IF NOT EXISTS operaciones_nodos_primitivas_parametros (
   idOperacionNodo INT NOT NULL,
   idPrimitivaParametro INT NOT NULL,
   idTransformador INT NULL,
-  fechaCreacion VARCHAR(12) NULL,
-  fechaModificacion VARCHAR(12) NULL,
-  fechaEliminacion VARCHAR(12) NULL
+  fechaCreacion VARCHAR(19) NULL,
+  fechaModificacion VARCHAR(19) NULL,
+  fechaEliminacion VARCHAR(19) NULL
 ) DEFAULT CHARSET = utf8mb4;
 
 CREATE TABLE IF NOT EXISTS operaciones_nodos_templates_parametros (
@@ -67,9 +67,9 @@ CREATE TABLE IF NOT EXISTS operaciones_nodos_templates_parametros (
   idOperacionNodo INT NOT NULL,
   idTemplateParametro INT NOT NULL,
   idTransformador INT NULL,
-  fechaCreacion VARCHAR(12) NULL,
-  fechaModificacion VARCHAR(12) NULL,
-  fechaEliminacion VARCHAR(12) NULL
+  fechaCreacion VARCHAR(19) NULL,
+  fechaModificacion VARCHAR(19) NULL,
+  fechaEliminacion VARCHAR(19) NULL
 ) DEFAULT CHARSET = utf8mb4;
 
 CREATE TABLE IF NOT EXISTS operaciones_transformadores (
@@ -79,9 +79,9 @@ CREATE TABLE IF NOT EXISTS operaciones_transformadores (
   valorOrigen TEXT NULL,
   valorDestino TEXT NULL,
   formula TEXT NULL,
-  fechaCreacion VARCHAR(12) NULL,
-  fechaModificacion VARCHAR(12) NULL,
-  fechaEliminacion VARCHAR(12) NULL
+  fechaCreacion VARCHAR(19) NULL,
+  fechaModificacion VARCHAR(19) NULL,
+  fechaEliminacion VARCHAR(19) NULL
 ) DEFAULT CHARSET = utf8mb4;
 
 CREATE TABLE IF NOT EXISTS operaciones_parametros (
@@ -218,6 +218,13 @@ CREATE TABLE IF NOT EXISTS general_tiposvariables (
   fechaModificacion DATETIME(6) NOT NULL,
   fechaEliminacion DATETIME(6) NULL
 ) DEFAULT CHARSET = utf8mb4;
+
+-- SaveFlow marks its rows with ddMMyyHHmmssfffffff; a database made with VARCHAR(12) is widened.
+ALTER TABLE operaciones_nodos MODIFY fechaCreacion VARCHAR(19) NULL, MODIFY fechaModificacion VARCHAR(19) NULL, MODIFY fechaEliminacion VARCHAR(19) NULL;
+ALTER TABLE operaciones_conexiones MODIFY fechaCreacion VARCHAR(19) NULL, MODIFY fechaModificacion VARCHAR(19) NULL, MODIFY fechaEliminacion VARCHAR(19) NULL;
+ALTER TABLE operaciones_nodos_primitivas_parametros MODIFY fechaCreacion VARCHAR(19) NULL, MODIFY fechaModificacion VARCHAR(19) NULL, MODIFY fechaEliminacion VARCHAR(19) NULL;
+ALTER TABLE operaciones_nodos_templates_parametros MODIFY fechaCreacion VARCHAR(19) NULL, MODIFY fechaModificacion VARCHAR(19) NULL, MODIFY fechaEliminacion VARCHAR(19) NULL;
+ALTER TABLE operaciones_transformadores MODIFY fechaCreacion VARCHAR(19) NULL, MODIFY fechaModificacion VARCHAR(19) NULL, MODIFY fechaEliminacion VARCHAR(19) NULL;
 
 -- Every parameter that a primitive or a template finds gets idTipoDato = 1; ReplaceParametros
 -- switches on TEXTO, LOGICO, FECHA and IMAGEN; TEMPLATE and ARRAY_TEMPLATE are followed into

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
-using System.Threading;
 using Xunit;
 using static Primitiva.Tests.Servicios;
 
@@ -72,8 +71,7 @@ namespace Primitiva.Tests
                 Assert.Equal(3, db.operaciones_transformadores.Count(t => t.idOperacion == e.idOperacion));
             }
 
-            // SaveFlow keeps what it marks with the second it runs in.
-            Thread.Sleep(1100);
+            // Right after the first save, the second one removes what it no longer holds.
             int enlace;
             using (var db = s.Db())
             {
@@ -98,6 +96,15 @@ namespace Primitiva.Tests
                 Assert.Equal("listo", db.operaciones_transformadores.Single(t => t.id == conexion.idTransformador).formula);
                 Assert.Equal(2, db.operaciones_transformadores.Count(t => t.idOperacion == e.idOperacion));
             }
+
+            // A save that fails partway leaves the flow as it was.
+            Assert.Equal(HttpStatusCode.BadRequest, Guardar(e.idOperacion, new object[]
+            {
+                Nodo(Guid.NewGuid().ToString(), "NodeSticky", e.primitiva.idItem, null, null, null),
+                new { id = Guid.NewGuid().ToString(), type = "NodeSticky", data = new { nombre = "sin posicion" } }
+            }));
+            using (var db = s.Db())
+                Assert.Equal(new[] { a, b }.OrderBy(g => g), db.operaciones_nodos.Where(n => n.idOperacion == e.idOperacion).Select(n => n.guid).ToList().OrderBy(g => g));
         }
 
         [Fact]
@@ -141,7 +148,6 @@ namespace Primitiva.Tests
                     + "|" + string.Join(";", db.operaciones_transformadores.Where(t => t.idOperacion == e.idOperacion).OrderBy(t => t.id).Select(t => $"{t.id},{t.formula}"));
             }
             string antes = Filas();
-            Thread.Sleep(1100);
             Assert.Equal(HttpStatusCode.OK, Guardar(e.idOperacion, flujo));
             Assert.Equal(antes, Filas());
         }
@@ -169,7 +175,10 @@ namespace Primitiva.Tests
             var padre = s.CrearTemplate(Unico("tpl"), "<p>{{nombre}}</p>");
             using (var db = s.Db())
             {
-                db.general_templates_parametros.Add(new Model.TemplateParametro { idTemplate = padre.id, nombre = "direccion", descripcion = "", idTipoDato = db.general_tiposdatos.First(t => t.tipoPrimitivo == "TEMPLATE").id, tipoParametro = "INPUT", idTemplateRelacionado = hija.id });
+                int tipoTemplate = db.general_tiposdatos.First(t => t.tipoPrimitivo == "TEMPLATE").id;
+                db.general_templates_parametros.Add(new Model.TemplateParametro { idTemplate = padre.id, nombre = "direccion", descripcion = "", idTipoDato = tipoTemplate, tipoParametro = "INPUT", idTemplateRelacionado = hija.id });
+                // The child refers back to its parent: the walk stops there.
+                db.general_templates_parametros.Add(new Model.TemplateParametro { idTemplate = hija.id, nombre = "titular", descripcion = "", idTipoDato = tipoTemplate, tipoParametro = "INPUT", idTemplateRelacionado = padre.id });
                 db.SaveChanges();
             }
 

@@ -65,10 +65,18 @@ namespace Primitiva.Tests
             Assert.Equal(new[] { "cuenta", "monto" }, Parametros(post.id, "INPUT"));
 
             var script = s.CrearPrimitiva(Unico("prim"), "SCRIPT", "", "{{valor}}");
+            var sinMetodo = s.CrearPrimitiva(Unico("prim"), null, "http://servicio/{{cuenta}}");
+            Assert.Equal(new[] { "cuenta" }, Parametros(sinMetodo.id, "INPUT"));
+
+            // A parameter name longer than its column fails after the primitive is saved: nothing stays.
+            string largo = Unico("prim");
+            Assert.Equal(HttpStatusCode.BadRequest, Interna("api/Primitiva", "DO_CREATE", new { nombre = largo, metodo = "GET", url = "http://servicio/{{" + new string('x', 300) + "}}" }).status);
             using var db = s.Db();
+            Assert.False(db.general_primitivas.Any(x => x.nombre == largo));
             Assert.Equal(1, db.general_tiposnodos_items.Single(i => i.id == get.idItem).idTipoNodo);
             Assert.Equal(9, db.general_tiposnodos_items.Single(i => i.id == post.idItem).idTipoNodo);
             Assert.Equal(12, db.general_tiposnodos_items.Single(i => i.id == script.idItem).idTipoNodo);
+            Assert.Equal(9, db.general_tiposnodos_items.Single(i => i.id == sinMetodo.idItem).idTipoNodo);
         }
 
         [Fact]
@@ -93,12 +101,19 @@ namespace Primitiva.Tests
         [Fact]
         public void BorrarPrimitivaMarcaSuItemYSusParametros()
         {
-            var p = s.CrearPrimitiva(Unico("prim"), "GET", "http://servicio/{{cuenta}}");
+            string nombre = Unico("prim");
+            var p = s.CrearPrimitiva(nombre, "GET", "http://servicio/{{cuenta}}");
             Assert.Equal(HttpStatusCode.OK, Interna("api/Primitiva", "DO_DELETE", new { id = p.id }).status);
-            using var db = s.Db();
-            Assert.NotNull(db.general_primitivas.Single(x => x.id == p.id).fechaEliminacion);
-            Assert.NotNull(db.general_tiposnodos_items.Single(i => i.id == p.idItem).fechaEliminacion);
-            Assert.All(db.general_primitivas_parametros.Where(x => x.idPrimitiva == p.id).ToList(), x => Assert.NotNull(x.fechaEliminacion));
+            using (var db = s.Db())
+            {
+                Assert.NotNull(db.general_primitivas.Single(x => x.id == p.id).fechaEliminacion);
+                Assert.NotNull(db.general_tiposnodos_items.Single(i => i.id == p.idItem).fechaEliminacion);
+                Assert.All(db.general_primitivas_parametros.Where(x => x.idPrimitiva == p.id).ToList(), x => Assert.NotNull(x.fechaEliminacion));
+            }
+
+            // An update brings the primitive back, and its catalogue item with it.
+            Assert.Equal(HttpStatusCode.Redirect, Interna("api/Primitiva", "DO_UPDATE", new { id = p.id, nombre, metodo = "GET", url = "http://servicio/{{cuenta}}", tiempoEsperaMilisegundos = 1 }).status);
+            using (var db = s.Db()) Assert.Null(db.general_tiposnodos_items.Single(i => i.id == p.idItem).fechaEliminacion);
         }
 
         [Fact]
@@ -137,6 +152,11 @@ namespace Primitiva.Tests
             }
             Assert.Equal(new[] { "email" }, Salidas(t.id));
             Assert.Equal(0, s.CrearTemplate(Unico("tpl"), "<p>{{x}}</p>", "CAMPO").idItem);
+            Assert.NotEqual(0, s.CrearTemplate(Unico("tpl"), "<p>{{x}}</p>", null).idItem);
+
+            string largo = Unico("tpl");
+            Assert.Equal(HttpStatusCode.BadRequest, Interna("api/Template", "DO_CREATE", new { nombre = largo, template = "{{" + new string('x', 300) + "}}", tipoTemplate = "PANTALLA" }).status);
+            using (var db = s.Db()) Assert.False(db.general_templates.Any(x => x.nombre == largo));
         }
 
         [Fact]
@@ -149,7 +169,7 @@ namespace Primitiva.Tests
             Assert.Equal("http://127.0.0.1:8090/templates/" + t.id + "/full", r.respuesta.Headers.Location.ToString());
             Assert.Equal(new[] { "email" }, Salidas(t.id));
 
-            Interna("api/Template", "DO_UPDATE", new { id = t.id, nombre, titulo = "Otro", template = texto + "<input name=\"telefono\"/>", tipoTemplate = "PANTALLA" });
+            Assert.Equal(HttpStatusCode.Redirect, Interna("api/Template", "DO_UPDATE", new { id = t.id, nombre, titulo = "Otro", template = texto + "<input name=\"telefono\"/>" }).status);
             Assert.Equal(new[] { "email", "telefono" }, Salidas(t.id));
             using var db = s.Db();
             Assert.Equal("Otro", db.general_tiposnodos_items.Single(i => i.id == t.idItem).titulo);
@@ -158,7 +178,8 @@ namespace Primitiva.Tests
         [Fact]
         public void BorrarTemplateYSusParametros()
         {
-            var t = s.CrearTemplate(Unico("tpl"), "<p>{{nombre}}</p>");
+            string nombre = Unico("tpl");
+            var t = s.CrearTemplate(nombre, "<p>{{nombre}}</p>");
             int entrada = Interna("api/Template", "DO_ADD_ENTRADAS", new { idTemplate = t.id, nombre = "a", idTipoDato = 1 }).json.GetProperty("id").GetInt32();
             int salida = Interna("api/Template", "DO_ADD_SALIDAS", new { idTemplate = t.id, nombre = "b", idTipoDato = 1 }).json.GetProperty("id").GetInt32();
             int otro = Interna("api/Template", "DO_ADD_PARAMETROS", new { idTemplate = t.id, nombre = "c", idTipoDato = 1, tipoParametro = "OUTPUT" }).json.GetProperty("id").GetInt32();
@@ -177,6 +198,12 @@ namespace Primitiva.Tests
             Assert.NotNull(db.general_templates.Single(x => x.id == t.id).fechaEliminacion);
             Assert.NotNull(db.general_tiposnodos_items.Single(i => i.id == t.idItem).fechaEliminacion);
             Assert.All(db.general_templates_parametros.Where(x => x.idTemplate == t.id).ToList(), x => Assert.NotNull(x.fechaEliminacion));
+
+            // A new template with the deleted one's name gets its own item; an update brings the old one's back.
+            Assert.NotEqual(0, s.CrearTemplate(nombre, "<p>{{nombre}}</p>").idItem);
+            Assert.Equal(HttpStatusCode.Redirect, Interna("api/Template", "DO_UPDATE", new { id = t.id, nombre, template = "<p>{{nombre}}</p>", tipoTemplate = "PANTALLA" }).status);
+            using var db2 = s.Db();
+            Assert.Null(db2.general_tiposnodos_items.Single(i => i.id == t.idItem).fechaEliminacion);
         }
 
         [Theory]
@@ -199,6 +226,10 @@ namespace Primitiva.Tests
             var repetida = Interna(ruta, "DO_DELETE", new { id = int.MaxValue }, tx);
             Assert.Equal(HttpStatusCode.BadRequest, repetida.status);
             Assert.Equal("Error general", repetida.json.GetProperty("errorMessage").GetString());
+
+            var desconocida = Interna(ruta, "DO_NADA", new { id = 1 });
+            Assert.Equal(HttpStatusCode.BadRequest, desconocida.status);
+            Assert.Equal("Error general", desconocida.json.GetProperty("errorMessage").GetString());
         }
     }
 }

@@ -53,17 +53,18 @@ namespace Primitiva.Tests
         [Fact]
         public void MiniplanConVariablesResueltas()
         {
-            var op = OperacionConNodo("r = oper.saludo;", "oper.activo && x", "oper.saludo == \"hola\"");
+            var op = OperacionConNodo("r = oper.saludo + oper.saludo2;", "oper.activo && x", "oper.saludo == \"hola\"");
             int logico;
             using (var db = s.Db()) logico = db.general_tiposdatos.Single(t => t.nombre == "LOGICO").id;
             Enviar(s.ClienteOperaciones, "api/Operacion", "DO_ADD_PARAMETROS", new { idOperacion = op.id, nombre = "saludo", idTipoDato = 1, valor = "hola" });
             Enviar(s.ClienteOperaciones, "api/Operacion", "DO_ADD_PARAMETROS", new { idOperacion = op.id, nombre = "activo", idTipoDato = logico, valor = "1" });
+            Enviar(s.ClienteOperaciones, "api/Operacion", "DO_ADD_PARAMETROS", new { idOperacion = op.id, nombre = "saludo2", idTipoDato = 1, valor = "chau" });
 
             var (status, plan) = Miniplan(op.nombre);
             Assert.Equal(HttpStatusCode.OK, status);
             Assert.Equal(op.id, plan.GetProperty("idOperacion").GetInt32());
             var nodo = plan.GetProperty("nodos").EnumerateArray().Single(n => n.GetProperty("nombre").GetString() == "consulta");
-            Assert.Equal("r = \"hola\";", nodo.GetProperty("script").GetString());
+            Assert.Equal("r = \"hola\" + \"chau\";", nodo.GetProperty("script").GetString());
             Assert.Equal("PRIMITIVA", nodo.GetProperty("tipoNodoFuncional").GetString());
             Assert.Equal("vigilar", nodo.GetProperty("primitiva").GetProperty("monitor").GetString());
             Assert.Equal(2000, nodo.GetProperty("primitiva").GetProperty("frecuenciaMilisegundos").GetInt32());

@@ -132,6 +132,9 @@ namespace Primitiva.Tests
             var repetida = Operacion("DO_CREATE", new { nombre = Unico("op") }, tx);
             Assert.Equal(HttpStatusCode.BadRequest, repetida.status);
             Assert.Equal("Error general", repetida.json.GetProperty("errorMessage").GetString());
+            var desconocida = Operacion("DO_NADA", new { });
+            Assert.Equal(HttpStatusCode.BadRequest, desconocida.status);
+            Assert.Equal("Error general", desconocida.json.GetProperty("errorMessage").GetString());
 
             // The DO's copy lives only expirationMilliseconds: later, the UNDO finds nothing to undo.
             Thread.Sleep(800);

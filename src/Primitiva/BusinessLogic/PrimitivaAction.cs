@@ -14,7 +14,7 @@ namespace Primitiva.BusinessLogic
             _cache = cache;
             var errorResult = new ErrorResult() { ErrorCode = "OPERACIONES-00", ErrorMessage = "Error general" };
             object result = errorResult;
-            var jsondata = ToJsonDocument(message);
+            using var jsondata = ToJsonDocument(message);
             if (jsondata != null)
             {
                 var root = jsondata.RootElement;
@@ -36,9 +36,14 @@ namespace Primitiva.BusinessLogic
                 {
                     object resp = null;
                     header = JsonSerializer.Deserialize<ModelPrimitiva.Header>(sheader);
-                    if (_cache.Get(header.transactionId + '_' + header.primitive) == null)
+                    bool nueva;
+                    lock (_cache)
                     {
-                        _cache.Set(header.transactionId + '_' + header.primitive, true, TimeSpan.FromSeconds(60));
+                        nueva = _cache.Get(header.transactionId + '_' + header.primitive) == null;
+                        if (nueva) _cache.Set(header.transactionId + '_' + header.primitive, true, TimeSpan.FromSeconds(60));
+                    }
+                    if (nueva)
+                    {
                         try
                         {
                             Type type = Type.GetType("Primitiva.BusinessLogicOperacion." + header.primitive);
@@ -47,6 +52,7 @@ namespace Primitiva.BusinessLogic
                         }
                         catch (Exception e)
                         {
+                            resp ??= errorResult;
                         }
                         result = resp;
                     }

@@ -18,6 +18,7 @@ namespace Primitiva.BusinessLogicPrimitiva
                 var primitiva = JsonSerializer.Deserialize<Primitiva.Model.Primitiva>(body);
                 if (primitiva != null && primitiva.id == 0)
                 {
+                    using var transaccion = dbContext.Database.BeginTransaction();
                     primitiva.fechaCreacion = DateTime.Now;
                     primitiva.fechaEliminacion = null;
                     dbContext.general_primitivas.Add(primitiva);
@@ -25,7 +26,7 @@ namespace Primitiva.BusinessLogicPrimitiva
                     dbContext.Entry(primitiva).Reload();
                     o = primitiva;
                     var operacion = "";
-                    if (primitiva.metodo.Equals("GET"))
+                    if (primitiva.metodo == "GET")
                         operacion = primitiva.url ?? "";
                     else
                         operacion = primitiva.url + " " + primitiva.templateBodyJson;
@@ -80,6 +81,7 @@ namespace Primitiva.BusinessLogicPrimitiva
                         dbContext.general_tiposnodos_items.Add(tnItem);
                         dbContext.SaveChanges();
                     }
+                    transaccion.Commit();
                 }
                 else
                 {

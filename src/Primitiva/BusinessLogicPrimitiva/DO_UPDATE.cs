@@ -39,7 +39,7 @@ namespace Primitiva.BusinessLogicPrimitiva
                         dbContext.Entry(anterior).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
                         dbContext.SaveChanges();
                         var operacion = "";
-                        if (primitiva.metodo.Equals("GET"))
+                        if (primitiva.metodo == "GET")
                             operacion = primitiva.url ?? "";
                         else
                             operacion = primitiva.url + " " + primitiva.templateBodyJson;
@@ -88,13 +88,14 @@ namespace Primitiva.BusinessLogicPrimitiva
                             tnItem.nombre = anterior.nombre;
                             tnItem.descripcion = anterior.descripcion;
                             tnItem.titulo = anterior.titulo;
+                            tnItem.fechaEliminacion = null;
                             dbContext.Entry(tnItem).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
                             dbContext.SaveChanges();
                         }
                         else
                         {
                             TipoNodo? tipoNodo = null;
-                            if (anterior.metodo.Equals("GET"))
+                            if (anterior.metodo == "GET")
                                 tipoNodo = dbContext.general_tiposnodos.FirstOrDefault(tnod => tnod.tipoNodo.Equals("NodeBasic"));
                             else
                             {

@@ -16,7 +16,7 @@ namespace Primitiva.BusinessLogicPrimitiva
             _cache = cache;
             var errorResult = new ErrorResult() { ErrorCode = "PRIMITIVA-00", ErrorMessage = "Error general" };
             object result = errorResult;
-            var jsondata = ToJsonDocument(message);
+            using var jsondata = ToJsonDocument(message);
             if (jsondata != null)
             {
                 var root = jsondata.RootElement;
@@ -38,9 +38,14 @@ namespace Primitiva.BusinessLogicPrimitiva
                 {
                     object resp = null;
                     header = JsonSerializer.Deserialize<ModelPrimitiva.Header>(sheader);
-                    if (_cache.Get(header.transactionId + '_' + header.primitive) == null)
+                    bool nueva;
+                    lock (_cache)
                     {
-                        _cache.Set(header.transactionId + '_' + header.primitive, true, TimeSpan.FromSeconds(60));
+                        nueva = _cache.Get(header.transactionId + '_' + header.primitive) == null;
+                        if (nueva) _cache.Set(header.transactionId + '_' + header.primitive, true, TimeSpan.FromSeconds(60));
+                    }
+                    if (nueva)
+                    {
                         try
                         {
                             Type type = Type.GetType("Primitiva.BusinessLogicPrimitiva." + header.primitive);
@@ -54,6 +59,7 @@ namespace Primitiva.BusinessLogicPrimitiva
                         }
                         catch (Exception e)
                         {
+                            resp ??= errorResult;
                         }
                         result = resp;
                     }

@@ -21,6 +21,7 @@ namespace Primitiva.BusinessLogicTemplate
 
                 if (template != null && template.id == 0)
                 {
+                    using var transaccion = dbContext.Database.BeginTransaction();
                     template.fechaCreacion = DateTime.Now;
                     template.fechaEliminacion = null;
 
@@ -66,9 +67,9 @@ namespace Primitiva.BusinessLogicTemplate
                         dbContext.SaveChanges();
                     }
 
-                    if (!template.tipoTemplate.Equals("CAMPO"))
+                    if (template.tipoTemplate != "CAMPO")
                     {
-                        var tipoNodoItem = dbContext.general_tiposnodos_items.FirstOrDefault(tni => tni.nombre.Equals(template.nombre) && tni.tipoNodoFuncional.Equals("UI"));
+                        var tipoNodoItem = dbContext.general_tiposnodos_items.FirstOrDefault(tni => tni.nombre.Equals(template.nombre) && tni.tipoNodoFuncional.Equals("UI") && tni.fechaEliminacion == null);
 
                         if (tipoNodoItem == null)
                         {
@@ -86,6 +87,7 @@ namespace Primitiva.BusinessLogicTemplate
                             dbContext.SaveChanges();
                         }
                     }
+                    transaccion.Commit();
                 }
                 else
                 {

@@ -100,7 +100,7 @@ namespace Primitiva.BusinessLogicTemplate
                         }
 
                         //si no es campo
-                        if (!anterior.tipoTemplate.Equals("CAMPO"))
+                        if (anterior.tipoTemplate != "CAMPO")
                         {
                             var tipoNodoItem = dbContext.general_tiposnodos_items.FirstOrDefault(tni => tni.idTemplate.Equals(anterior.id));
                             //si ya lo habia agregado lo hago modificar
@@ -109,6 +109,7 @@ namespace Primitiva.BusinessLogicTemplate
                                 tipoNodoItem.nombre = anterior.nombre;
                                 tipoNodoItem.descripcion = anterior.descripcion;
                                 tipoNodoItem.titulo = anterior.titulo;
+                                tipoNodoItem.fechaEliminacion = null;
 
                                 dbContext.Entry(tipoNodoItem).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
                                 dbContext.SaveChanges();

@@ -19,7 +19,7 @@ namespace Primitiva.BusinessLogicTemplate
             var errorResult = new ErrorResult() { ErrorCode = "PRIMITIVA-00", ErrorMessage = "Error general" };
             object result = errorResult;
 
-            var jsonNodeData = ToJsonDocument(message);
+            using var jsonNodeData = ToJsonDocument(message);
 
             if (jsonNodeData != null)
             {
@@ -46,9 +46,14 @@ namespace Primitiva.BusinessLogicTemplate
                     headerObject = System.Text.Json.JsonSerializer.Deserialize<ModelPrimitiva.Header>(headerString);
 
                     //valida que la transaccion no haya sido realizada antes
-                    if (_cache.Get(headerObject.transactionId + "_" + headerObject.primitive) == null)
+                    bool nueva;
+                    lock (_cache)
                     {
-                        _cache.Set(headerObject.transactionId + "_" + headerObject.primitive, true, TimeSpan.FromSeconds(60));
+                        nueva = _cache.Get(headerObject.transactionId + "_" + headerObject.primitive) == null;
+                        if (nueva) _cache.Set(headerObject.transactionId + "_" + headerObject.primitive, true, TimeSpan.FromSeconds(60));
+                    }
+                    if (nueva)
+                    {
 
                         //valida si la primitiva existe
                         try
@@ -66,6 +71,7 @@ namespace Primitiva.BusinessLogicTemplate
                         }
                         catch (Exception)
                         {
+                            _res ??= errorResult;
                         }
 
                         result = _res;

@@ -25,7 +25,7 @@ namespace Primitiva.BusinessLogicTipoNodo
             object result = errorResult;
 
             
-            JsonDocument json = ToJsonDocument(message);
+            using JsonDocument json = ToJsonDocument(message);
 
             if (json != null)
             {
@@ -47,9 +47,14 @@ namespace Primitiva.BusinessLogicTipoNodo
                 {
                     object resultaux = null;
                     header = JsonSerializer.Deserialize<Header>(headerjson);
-                    if (_cache.Get(header.transactionId + "_" + header.primitive) == null)
+                    bool nueva;
+                    lock (_cache)
                     {
-                        _cache.Set(header.transactionId + "_" + header.primitive, true, TimeSpan.FromSeconds(60));
+                        nueva = _cache.Get(header.transactionId + "_" + header.primitive) == null;
+                        if (nueva) _cache.Set(header.transactionId + "_" + header.primitive, true, TimeSpan.FromSeconds(60));
+                    }
+                    if (nueva)
+                    {
                         try
                         {
                             Type type = Type.GetType("Primitiva.BusinessLogicTipoNodo." + header.primitive);
@@ -58,6 +63,7 @@ namespace Primitiva.BusinessLogicTipoNodo
                         }
                         catch (Exception)
                         {
+                            resultaux ??= errorResult;
                         }
 
                         result = resultaux;

@@ -14,6 +14,8 @@ namespace Primitiva.Helpers
 
     public static class KrakenD
     {
+        private static readonly SocketsHttpHandler handler = new SocketsHttpHandler();
+
         private static string Host
         {
             get
@@ -46,15 +48,15 @@ namespace Primitiva.Helpers
 
         public static async Task<string> Send(HttpRequestMessage requestMessage, int timeout)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient(handler, false);
             httpClient.Timeout = TimeSpan.FromMilliseconds(timeout);
-            var response = await httpClient.SendAsync(requestMessage);
+            using var response = await httpClient.SendAsync(requestMessage);
             return await response.Content.ReadAsStringAsync();
         }
 
         public static Task<string> SendSync(HttpRequestMessage requestMessage, int timeout)
         {
-            HttpClient client = new HttpClient();
+            HttpClient client = new HttpClient(handler, false);
             if (timeout > 0)
             {
                 client.Timeout = new TimeSpan(0, 0, 0, 0, timeout);
@@ -66,9 +68,9 @@ namespace Primitiva.Helpers
 
         public static async Task<string> Send(HttpRequestMessage requestMessage, ControllerBase controller)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient(handler, false);
             httpClient.Timeout = new TimeSpan(0, 0, 30);
-            var response = await httpClient.SendAsync(requestMessage);
+            using var response = await httpClient.SendAsync(requestMessage);
 
             if (!response.IsSuccessStatusCode)
             {

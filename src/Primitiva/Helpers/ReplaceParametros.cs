@@ -105,7 +105,7 @@ namespace Primitiva.Helpers
 
                             }
 
-                            formula = formula.Replace(ReemplazarBuscado, ReemplazarPor);
+                            formula = formula.Substring(0, comandoIndex - tipo.prefijo.Length - 1) + ReemplazarPor + formula.Substring(maxIndex);
 
                         }
                         else { 

@@ -22,8 +22,8 @@ namespace PrimitivaOperaciones.Controllers
         [HttpPost]
         public IActionResult Get([FromBody] JsonElement model)
         {
-            var idPrimitiva = model.GetProperty("idPrimitiva");
-            var idTemplate = model.GetProperty("idTemplate");
+            model.TryGetProperty("idPrimitiva", out var idPrimitiva);
+            model.TryGetProperty("idTemplate", out var idTemplate);
 
             int? _idPrimitiva = null;
             int? _idTemplate = null;

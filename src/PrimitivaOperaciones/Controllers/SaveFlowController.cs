@@ -27,9 +27,10 @@ namespace PrimitivaOperaciones.Controllers
         [HttpPost]
         public IActionResult PostAsync(int idOperacion, [FromBody] JsonElement model)
         {
-            String momentoOperacion = DateTime.Now.ToString("ddMMyyHHmmss", CultureInfo.InvariantCulture);
+            String momentoOperacion = DateTime.Now.ToString("ddMMyyHHmmssfffffff", CultureInfo.InvariantCulture);
                 try
                 {
+                    using var transaccion = dbContext.Database.BeginTransaction();
                     for (int iContador = 0; iContador < model.GetArrayLength(); iContador++)
                     {
                         ElementType elementType = JsonConvert.DeserializeObject<ElementType>(model[iContador].ToString());
@@ -600,6 +601,7 @@ namespace PrimitivaOperaciones.Controllers
                     List<Transformador> transformadoreListA = dbContext.operaciones_transformadores.Where(ot => ot.idOperacion.Equals(idOperacion) && !ot.fechaModificacion.Equals(momentoOperacion)).ToList();
                     dbContext.operaciones_transformadores.RemoveRange(transformadoreListA);
                     dbContext.SaveChanges();
+                    transaccion.Commit();
 
                     string respuesta = "{\"status\":\"updated\"}";
                     return Ok(respuesta);

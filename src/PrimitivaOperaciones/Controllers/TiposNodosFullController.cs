@@ -4,7 +4,7 @@
  * (NodeStart items are left out). It then fills each item's input fields in one of two ways. For
  * PRIMITIVA types, the fields are the primitive's active INPUT parameters. For UI types,
  * processTemplateParameters walks the template's INPUT parameters and follows template-typed ones
- * into nested templates. Both paths write to the last node type and its last item in the response,
+ * into nested templates, but not into one that it is already inside. Both paths write to the last node type and its last item in the response,
  * so each item must be appended before its fields are filled.
  */
 using System;
@@ -141,10 +141,12 @@ namespace PrimitivaOperaciones.Controllers
         /// Adds a template's active INPUT parameters as fields of the current item, flattening
         /// nested templates depth-first. Example: template A has x (a plain type) and y (TEMPLATE,
         /// related to B), and B has z. The fields come out as x, z, or z, x, depending on query
-        /// order. The template-typed parameter y is never a field itself.
+        /// order. The template-typed parameter y is never a field itself. A parameter related to
+        /// A itself, or to a template that contains A, is skipped.
         /// </summary>
-        private TipoNodoResponse processTemplateParameters(int? idTemplate, TipoNodoResponse tnr)
+        private TipoNodoResponse processTemplateParameters(int? idTemplate, TipoNodoResponse tnr, List<int?> templatesEnCurso = null)
         {
+            templatesEnCurso = new List<int?>(templatesEnCurso ?? new List<int?>()) { idTemplate };
             List<TemplateParametro> parametrosTemplate = dbContext.general_templates_parametros.Where(p => p.idTemplate.Equals(idTemplate) && p.tipoParametro.Equals("INPUT") && p.fechaEliminacion == null).ToList();
             foreach (TemplateParametro parametro in parametrosTemplate)
             {
@@ -153,11 +155,11 @@ namespace PrimitivaOperaciones.Controllers
                 TipoDato tipoDato = dbContext.general_tiposdatos.FirstOrDefault(td => td.id.Equals(parametro.idTipoDato));
                 if (tipoDato.tipoPrimitivo.Equals("TEMPLATE") || tipoDato.tipoPrimitivo.Equals("ARRAY_TEMPLATE"))
                 {
-                    // A template-typed parameter with no related template adds nothing, not even a
-                    // field for itself.
-                    if (parametro.idTemplateRelacionado != null)
+                    // A template-typed parameter with no related template, or related to one that is
+                    // being walked already, adds nothing, not even a field for itself.
+                    if (parametro.idTemplateRelacionado != null && !templatesEnCurso.Contains(parametro.idTemplateRelacionado))
                     {
-                        tnr = processTemplateParameters(parametro.idTemplateRelacionado, tnr);
+                        tnr = processTemplateParameters(parametro.idTemplateRelacionado, tnr, templatesEnCurso);
                     }
                 }
                 else
