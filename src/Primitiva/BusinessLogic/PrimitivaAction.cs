@@ -36,13 +36,7 @@ namespace Primitiva.BusinessLogic
                 {
                     object resp = null;
                     header = JsonSerializer.Deserialize<ModelPrimitiva.Header>(sheader);
-                    bool nueva;
-                    lock (_cache)
-                    {
-                        nueva = _cache.Get(header.transactionId + '_' + header.primitive) == null;
-                        if (nueva) _cache.Set(header.transactionId + '_' + header.primitive, true, TimeSpan.FromSeconds(60));
-                    }
-                    if (nueva)
+                    if (_cache.TryAdd(header.transactionId + '_' + header.primitive, true, TimeSpan.FromSeconds(60)))
                     {
                         try
                         {

@@ -46,13 +46,7 @@ namespace Primitiva.BusinessLogicTemplate
                     headerObject = System.Text.Json.JsonSerializer.Deserialize<ModelPrimitiva.Header>(headerString);
 
                     //valida que la transaccion no haya sido realizada antes
-                    bool nueva;
-                    lock (_cache)
-                    {
-                        nueva = _cache.Get(headerObject.transactionId + "_" + headerObject.primitive) == null;
-                        if (nueva) _cache.Set(headerObject.transactionId + "_" + headerObject.primitive, true, TimeSpan.FromSeconds(60));
-                    }
-                    if (nueva)
+                    if (_cache.TryAdd(headerObject.transactionId + "_" + headerObject.primitive, true, TimeSpan.FromSeconds(60)))
                     {
 
                         //valida si la primitiva existe

@@ -26,6 +26,16 @@ namespace Primitiva.Cache
 
         }
 
+        public bool TryAdd(string key, object value, TimeSpan expiration)
+        {
+            lock (_cache)
+            {
+                if (_cache.Get(key) != null) return false;
+                _cache.Set(key, value, expiration);
+                return true;
+            }
+        }
+
         public object Get(string key)
         {
             return _cache.Get(key);
