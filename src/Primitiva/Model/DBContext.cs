@@ -4,7 +4,7 @@
  * monitors; and the catalogue tables of primitives, templates, node types and data types. By EF
  * Core convention, each DbSet property name is the table it maps to, so renaming one changes the
  * table that is queried. OnModelCreating adds guid alternate keys to operations, nodes and
- * connections. Every entity shown here offers a shallow Clone built on MemberwiseClone.
+ * connections. Every entity in this file offers a shallow Clone built on MemberwiseClone.
  */
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -89,8 +89,7 @@ namespace Primitiva.Model
         /// </summary>
         public object Clone()
         {
-            Operacion o = (Operacion)MemberwiseClone();
-            return o;
+            return MemberwiseClone();
         }
     }
 
@@ -118,8 +117,7 @@ namespace Primitiva.Model
 
         public object Clone()
         {
-            OperacionConexion c = (OperacionConexion)MemberwiseClone();
-            return c;
+            return MemberwiseClone();
         }
     }
 
@@ -138,8 +136,7 @@ namespace Primitiva.Model
 
         public object Clone()
         {
-            OperacionMonitor o = (OperacionMonitor)MemberwiseClone();
-            return o;
+            return MemberwiseClone();
         }
     }
 
@@ -175,8 +172,7 @@ namespace Primitiva.Model
 
         public object Clone()
         {
-            OperacionNodo o = (OperacionNodo)MemberwiseClone();
-            return o;
+            return MemberwiseClone();
         }
     }
 
@@ -197,8 +193,7 @@ namespace Primitiva.Model
 
         public object Clone()
         {
-            OperacionNodoPrimitivaParametro o = (OperacionNodoPrimitivaParametro)MemberwiseClone();
-            return o;
+            return MemberwiseClone();
         }
     }
 
@@ -218,8 +213,7 @@ namespace Primitiva.Model
         public string fechaEliminacion { get; set; }
         public object Clone()
         {
-            OperacionNodoTemplateParametro o = (OperacionNodoTemplateParametro)MemberwiseClone();
-            return o;
+            return MemberwiseClone();
         }
     }
 
@@ -241,8 +235,7 @@ namespace Primitiva.Model
 
         public object Clone()
         {
-            OperacionParametro o = (OperacionParametro)MemberwiseClone();
-            return o;
+            return MemberwiseClone();
         }
     }
 
@@ -273,8 +266,7 @@ namespace Primitiva.Model
 
         public object Clone()
         {
-            Primitiva p = (Primitiva)MemberwiseClone();
-            return p;
+            return MemberwiseClone();
         }
     }
 
@@ -299,18 +291,13 @@ namespace Primitiva.Model
 
         public object Clone()
         {
-            PrimitivaParametro p = (PrimitivaParametro)MemberwiseClone();
-            return p;
+            return MemberwiseClone();
         }
     }
 
     [System.Serializable]
     public class Rol : ICloneable
     {
-        /// <summary>
-        /// The other entities use plain key properties, and a role id is not referenced by any code
-        /// shown here.
-        /// </summary>
         [Key] public int id { get; set; }
         public string nombre { get; set; }
         public string imagen { get; set; }
@@ -322,8 +309,7 @@ namespace Primitiva.Model
 
         public object Clone()
         {
-            Rol r = (Rol)MemberwiseClone();
-            return r;
+            return MemberwiseClone();
         }
     }
 }

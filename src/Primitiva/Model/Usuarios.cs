@@ -26,8 +26,7 @@ namespace Primitiva.Model
     public DateTime? fechaTerminos { get; set; }
     public object Clone()
     {
-      Usuarios c = (Usuarios) this.MemberwiseClone();
-      return c;
+      return MemberwiseClone();
     }
   }
 }

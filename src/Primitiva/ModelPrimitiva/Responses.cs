@@ -1,6 +1,6 @@
 /*
- * Response shapes: a wrapper for any collection, the error body that Get returns with ERROR-00,
- * and a header that carries the primitive, transaction id, expiry and paging.
+ * Response shapes: a wrapper for any collection, the error body with its code and message, and
+ * a header that carries the primitive, transaction id, expiry and paging.
  */
 namespace Primitiva.ModelPrimitiva
 {
