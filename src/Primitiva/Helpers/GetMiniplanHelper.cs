@@ -81,7 +81,7 @@ namespace Primitiva.Helpers
 
                             if (c.idTransformador != null)
                             {
-                                var transformador = dbContext.operaciones_transformadores.FirstOrDefault(ot => ot.id.Equals((object)c.idTransformador));
+                                var transformador = dbContext.operaciones_transformadores.FirstOrDefault(ot => ot.id.Equals(c.idTransformador));
                                 if (transformador != null)
                                 {
                                     Model.TransformadorMiniplanConexion tmc = new Model.TransformadorMiniplanConexion()
@@ -111,7 +111,7 @@ namespace Primitiva.Helpers
 
 
                         //si el nodo usa una primitiva, la añadiré a la respuesta dentro del nodo
-                        var dbPrimitiva = dbContext.general_primitivas.FirstOrDefault(gp => gp.id.Equals((object)n.idPrimitiva));
+                        var dbPrimitiva = dbContext.general_primitivas.FirstOrDefault(gp => gp.id.Equals(n.idPrimitiva));
 
                         nb.primitiva = new Model.PrimitivaMiniplan()
                         {
@@ -129,32 +129,32 @@ namespace Primitiva.Helpers
                             frecuenciaMilisegundos = frecuenciaMilisegundos
                         };
 
-                        List<Model.PrimitivaParametro> onppElementList = dbContext.general_primitivas_parametros.Where(gpp => gpp.idPrimitiva.Equals((object)n.idPrimitiva) && gpp.fechaEliminacion == null).ToList();
-                        foreach (Model.PrimitivaParametro onppElement in onppElementList)
+                        List<Model.PrimitivaParametro> parametrosPrimitiva = dbContext.general_primitivas_parametros.Where(gpp => gpp.idPrimitiva.Equals(n.idPrimitiva) && gpp.fechaEliminacion == null).ToList();
+                        foreach (Model.PrimitivaParametro parametro in parametrosPrimitiva)
                         {
-                            var tipoDato = dbContext.general_tiposdatos.FirstOrDefault(td => td.id.Equals(onppElement.idTipoDato));
+                            var tipoDato = dbContext.general_tiposdatos.FirstOrDefault(td => td.id.Equals(parametro.idTipoDato));
                             Model.TransformadorMiniplan tm = new Model.TransformadorMiniplan()
                             {
-                                nombre = onppElement.nombre,
+                                nombre = parametro.nombre,
                                 tipoDatoPrimitivo = tipoDato.tipoPrimitivo,
-                                tipoParametro = onppElement.tipoParametro,
-                                id = onppElement.id,
-                                idParametroContenedor = onppElement.idParametroContenedor
+                                tipoParametro = parametro.tipoParametro,
+                                id = parametro.id,
+                                idParametroContenedor = parametro.idParametroContenedor
                             };
 
-                            if (onppElement.tipoParametro.Equals("OUTPUT"))
+                            if (parametro.tipoParametro.Equals("OUTPUT"))
                             {
                                 nb.parametros.Add(tm);
                             }
                             else
                             {
-                                var onpp = dbContext.operaciones_nodos_primitivas_parametros.FirstOrDefault(onpp => onpp.idOperacionNodo.Equals(n.id) && onpp.idPrimitivaParametro.Equals(onppElement.id));
+                                var onpp = dbContext.operaciones_nodos_primitivas_parametros.FirstOrDefault(onpp => onpp.idOperacionNodo.Equals(n.id) && onpp.idPrimitivaParametro.Equals(parametro.id));
 
                                 if (onpp != null)
                                 {
                                     if (onpp.idTransformador != null)
                                     {
-                                        var transformador = dbContext.operaciones_transformadores.FirstOrDefault(t => t.id.Equals((object)onpp.idTransformador));
+                                        var transformador = dbContext.operaciones_transformadores.FirstOrDefault(t => t.id.Equals(onpp.idTransformador));
                                         if (transformador != null)
                                         {
                                             tm.formula = replaceParametros.Replace(transformador.formula, response.idOperacion, response.idProducto);
@@ -174,7 +174,7 @@ namespace Primitiva.Helpers
                     if (n.idTemplate != null)
                     {
 
-                        var dbTemplate = dbContext.general_templates.FirstOrDefault(t => t.id.Equals((object)n.idTemplate));
+                        var dbTemplate = dbContext.general_templates.FirstOrDefault(t => t.id.Equals(n.idTemplate));
                         nb.nombreTemplate = dbTemplate.nombre;
                         nb = processTemplateParameters(dbContext, n, n.idTemplate, nb, null, response, replaceParametros);
 
@@ -200,22 +200,22 @@ namespace Primitiva.Helpers
         private Model.NodeMiniplan processTemplateParameters(Model.DBContext dbContext, Model.OperacionNodo n, int? idTemplate, Model.NodeMiniplan nb, string padre, Model.Miniplan response, ReplaceParametros replaceParametros)
         {
             //Cargamos los parámetros asociados y los añadimos al json
-            var parametrosTemplate = dbContext.general_templates_parametros.Where(gtp => gtp.idTemplate.Equals((object)idTemplate) && gtp.fechaEliminacion == null).ToList();
+            var parametrosTemplate = dbContext.general_templates_parametros.Where(gtp => gtp.idTemplate.Equals(idTemplate) && gtp.fechaEliminacion == null).ToList();
 
-            foreach (Model.TemplateParametro onppElement in parametrosTemplate)
+            foreach (Model.TemplateParametro parametro in parametrosTemplate)
             {
-                var tipoDato = dbContext.general_tiposdatos.FirstOrDefault(td => td.id.Equals(onppElement.idTipoDato));
+                var tipoDato = dbContext.general_tiposdatos.FirstOrDefault(td => td.id.Equals(parametro.idTipoDato));
                 Model.TransformadorMiniplan tm = new Model.TransformadorMiniplan()
                 {
-                    id = onppElement.id,
-                    idParametroContenedor = onppElement.idParametroContenedor,
-                    nombre = onppElement.nombre,
+                    id = parametro.id,
+                    idParametroContenedor = parametro.idParametroContenedor,
+                    nombre = parametro.nombre,
                     padre = padre,
                     tipoDatoPrimitivo = tipoDato.tipoPrimitivo,
-                    tipoParametro = onppElement.tipoParametro
+                    tipoParametro = parametro.tipoParametro
                 };
 
-                if (onppElement.tipoParametro == "OUTPUT")
+                if (parametro.tipoParametro == "OUTPUT")
                 {
                     //Si es output viene de Primitiva. No hacemos nada le añadimos solo la cabecera
                     nb.parametros.Add(tm);
@@ -227,22 +227,22 @@ namespace Primitiva.Helpers
                         //Si es de tipo TEMPLATE / ARRAY_TEMPLATE añadimos la cabecera y si tiene relación hija la buscamos
                         nb.parametros.Add(tm);
 
-                        if (onppElement.idTemplateRelacionado != null)
+                        if (parametro.idTemplateRelacionado != null)
                         {
-                            nb = processTemplateParameters(dbContext, n, onppElement.idTemplateRelacionado, nb, onppElement.nombre, response, replaceParametros);
+                            nb = processTemplateParameters(dbContext, n, parametro.idTemplateRelacionado, nb, parametro.nombre, response, replaceParametros);
                         }
 
                     }
                     else
                     {
                         //Si es de tipo normal lo añademos directamente
-                        var onpp = dbContext.operaciones_nodos_templates_parametros.FirstOrDefault(onpp => onpp.idOperacionNodo.Equals(n.id) && onpp.idTemplateParametro.Equals(onppElement.id));
+                        var ontp = dbContext.operaciones_nodos_templates_parametros.FirstOrDefault(ontp => ontp.idOperacionNodo.Equals(n.id) && ontp.idTemplateParametro.Equals(parametro.id));
 
-                        if (onpp != null)
+                        if (ontp != null)
                         {
-                            if (onpp.idTransformador != null)
+                            if (ontp.idTransformador != null)
                             {
-                                var transformador = dbContext.operaciones_transformadores.FirstOrDefault(t => t.id.Equals((object)onpp.idTransformador));
+                                var transformador = dbContext.operaciones_transformadores.FirstOrDefault(t => t.id.Equals(ontp.idTransformador));
                                 if (transformador != null)
                                 {
                                     tm.formula = replaceParametros.Replace(transformador.formula, response.idOperacion, response.idProducto);

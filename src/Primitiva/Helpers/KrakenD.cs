@@ -61,7 +61,7 @@ namespace Primitiva.Helpers
             {
                 client.Timeout = new TimeSpan(0, 0, 0, 0, timeout);
             }
-            Task<HttpResponseMessage> response = Task.Run<HttpResponseMessage>((() => client.SendAsync(requestMessage)));
+            Task<HttpResponseMessage> response = Task.Run(() => client.SendAsync(requestMessage));
             response.Wait();
             return response.Result.Content.ReadAsStringAsync();
         }
@@ -76,7 +76,7 @@ namespace Primitiva.Helpers
             {
                 var status = Convert.ToInt32(response.StatusCode);
                 controller.StatusCode(status);
-                controller.HttpContext.Response.StatusCode = Convert.ToInt32(response.StatusCode);
+                controller.HttpContext.Response.StatusCode = status;
             }
             
                 
@@ -158,8 +158,7 @@ namespace Primitiva.Helpers
 
             public string ToJson()
             {
-                string ToJson = JsonConvert.SerializeObject(this);
-                return ToJson;
+                return JsonConvert.SerializeObject(this);
             }
         }
 

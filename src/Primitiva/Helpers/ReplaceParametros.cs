@@ -85,8 +85,6 @@ namespace Primitiva.Helpers
 
                         if (parameterResponse != null)
                         {
-                            string ReemplazarBuscado = tipo.prefijo + "." + parametro;
-                            
                             string ReemplazarPor = parameterResponse.value.valor;
                             switch (parameterResponse.value.tipoDato)
                             {
