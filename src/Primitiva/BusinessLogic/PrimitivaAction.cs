@@ -41,8 +41,8 @@ namespace Primitiva.BusinessLogic
                         try
                         {
                             Type type = Type.GetType("Primitiva.BusinessLogicOperacion." + header.primitive);
-                            var _o = (ModelPrimitiva.IPrimitiva)Activator.CreateInstance(type, true);
-                            resp = _o.Execute(dbContext, _cache, header, sbody);
+                            var primitiva = (ModelPrimitiva.IPrimitiva)Activator.CreateInstance(type, true);
+                            resp = primitiva.Execute(dbContext, _cache, header, sbody);
                         }
                         catch (Exception e)
                         {

@@ -15,26 +15,26 @@ namespace Primitiva.BusinessLogicOperacion
             object result = errorResult;
             try
             {
-                var provisional = JsonSerializer.Deserialize<OperacionMonitor>(body);
-                if (provisional != null && provisional.id == 0)
+                var operacion_monitor = JsonSerializer.Deserialize<OperacionMonitor>(body);
+                if (operacion_monitor != null && operacion_monitor.id == 0)
                 {
-                    provisional.fechaCreacion = DateTime.Now;
-                    provisional.fechaEliminacion = null;
+                    operacion_monitor.fechaCreacion = DateTime.Now;
+                    operacion_monitor.fechaEliminacion = null;
                     //Se asegura que la frecuencia de los monitoreos sea de mínimo de 1 segundo
-                    provisional.frecuenciaMilisegundos = provisional.frecuenciaMilisegundos < 1000 ? 1000 : provisional.frecuenciaMilisegundos;
-                    dbContext.operaciones_monitores.Add(provisional);
+                    operacion_monitor.frecuenciaMilisegundos = operacion_monitor.frecuenciaMilisegundos < 1000 ? 1000 : operacion_monitor.frecuenciaMilisegundos;
+                    dbContext.operaciones_monitores.Add(operacion_monitor);
                     dbContext.SaveChanges();
-                    dbContext.Entry(provisional).Reload();
+                    dbContext.Entry(operacion_monitor).Reload();
 
                     if (header.expirationMilliseconds != 0)
                     {
                         cache.Set(
                             header.primitive + '_' + header.transactionId,
-                            provisional.Clone(),
+                            operacion_monitor.Clone(),
                             TimeSpan.FromMilliseconds(header.expirationMilliseconds));
                     }
 
-                    result = provisional;
+                    result = operacion_monitor;
 
                 }
                 else

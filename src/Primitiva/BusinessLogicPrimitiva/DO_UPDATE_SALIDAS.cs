@@ -16,23 +16,23 @@ namespace Primitiva.BusinessLogicPrimitiva
             object result = errorResult;
             try
             {
-                var provisional = JsonSerializer.Deserialize<PrimitivaParametro>(body);
-                if (provisional != null && provisional.id != 0)
+                var parametro = JsonSerializer.Deserialize<PrimitivaParametro>(body);
+                if (parametro != null && parametro.id != 0)
                 {
-                    var primitivaAnterior = dbContext.general_primitivas_parametros.FirstOrDefault(r => r.id.Equals(provisional.id));
-                    if (primitivaAnterior != null)
+                    var anterior = dbContext.general_primitivas_parametros.FirstOrDefault(r => r.id.Equals(parametro.id));
+                    if (anterior != null)
                     {
-                        primitivaAnterior.idParametroContenedor = provisional.idParametroContenedor;
-                        primitivaAnterior.idTipoDato = provisional.idTipoDato;
-                        primitivaAnterior.nombre = provisional.nombre;
-                        primitivaAnterior.descripcion = provisional.descripcion;
-                        primitivaAnterior.tipoParametro = "OUTPUT";
-                        primitivaAnterior.valor = provisional.valor;
-                        primitivaAnterior.fechaModificacion = DateTime.Now;
-                        primitivaAnterior.fechaEliminacion = null;
-                        dbContext.Entry(primitivaAnterior).State = EntityState.Modified;
+                        anterior.idParametroContenedor = parametro.idParametroContenedor;
+                        anterior.idTipoDato = parametro.idTipoDato;
+                        anterior.nombre = parametro.nombre;
+                        anterior.descripcion = parametro.descripcion;
+                        anterior.tipoParametro = "OUTPUT";
+                        anterior.valor = parametro.valor;
+                        anterior.fechaModificacion = DateTime.Now;
+                        anterior.fechaEliminacion = null;
+                        dbContext.Entry(anterior).State = EntityState.Modified;
                         dbContext.SaveChanges();
-                        result = primitivaAnterior;
+                        result = anterior;
                     }
                     else
                     {

@@ -43,8 +43,8 @@ namespace Primitiva.BusinessLogicPrimitiva
                         try
                         {
                             Type type = Type.GetType("Primitiva.BusinessLogicPrimitiva." + header.primitive);
-                            var _o = (ModelPrimitiva.IPrimitiva)Activator.CreateInstance(type, true);
-                            resp = _o.Execute(dbContext, _cache, header, sbody);
+                            var primitiva = (ModelPrimitiva.IPrimitiva)Activator.CreateInstance(type, true);
+                            resp = primitiva.Execute(dbContext, _cache, header, sbody);
                             if (header.primitive.Equals("DO_UPDATE"))
                             {
                                 int idPrimitiva = ((Model.Primitiva)resp).id;

@@ -41,7 +41,7 @@ namespace Primitiva.BusinessLogicTemplate
 
                 if (!string.IsNullOrEmpty(headerString))
                 {
-                    object _res = null;
+                    object resp = null;
 
                     headerObject = System.Text.Json.JsonSerializer.Deserialize<ModelPrimitiva.Header>(headerString);
 
@@ -54,21 +54,20 @@ namespace Primitiva.BusinessLogicTemplate
                         {
                             Type t = Type.GetType("Primitiva.BusinessLogicTemplate." + headerObject.primitive);
                             IPrimitiva customAction = (IPrimitiva)Activator.CreateInstance(t, true);
-                            _res = customAction.Execute(dbContext, _cache, headerObject, bodyString);
+                            resp = customAction.Execute(dbContext, _cache, headerObject, bodyString);
 
                             if (headerObject.primitive.Equals("DO_UPDATE"))
                             {
-                                var templateRes = (Primitiva.Model.Template)_res;
-                                int idTemplate = templateRes.id;
-                                _res = $"{configuration["KrakenD:Host"]}templates/{idTemplate}/full";
+                                int idTemplate = ((Template)resp).id;
+                                resp = $"{configuration["KrakenD:Host"]}templates/{idTemplate}/full";
                             }
                         }
                         catch (Exception)
                         {
-                            _res ??= errorResult;
+                            resp ??= errorResult;
                         }
 
-                        result = _res;
+                        result = resp;
                     }
                 }
             }

@@ -21,15 +21,15 @@ namespace Primitiva.BusinessLogicTipoNodo
             try
             {
 
-                TipoNodo parametro = JsonSerializer.Deserialize<TipoNodo>(body);
-                if(parametro != null && parametro.id == 0 )
+                TipoNodo tipoNodo = JsonSerializer.Deserialize<TipoNodo>(body);
+                if(tipoNodo != null && tipoNodo.id == 0 )
                 {
-                    parametro.fechaCreacion = DateTime.Now;
-                    parametro.fechaEliminacion = null;
-                    dbContext.general_tiposnodos.Add(parametro);
+                    tipoNodo.fechaCreacion = DateTime.Now;
+                    tipoNodo.fechaEliminacion = null;
+                    dbContext.general_tiposnodos.Add(tipoNodo);
                     dbContext.SaveChanges();
-                    dbContext.Entry(parametro).Reload();
-                    result = parametro;
+                    dbContext.Entry(tipoNodo).Reload();
+                    result = tipoNodo;
                 }else
                 {
                     errorResult.ErrorMessage = "el objeto tipoNodo es nulo o su id no es cero";

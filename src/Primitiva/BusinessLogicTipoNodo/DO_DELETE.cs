@@ -23,10 +23,10 @@ namespace Primitiva.BusinessLogicTipoNodo
             try
             {
 
-                TipoNodo parametro = JsonSerializer.Deserialize<TipoNodo>(body);
-                if (parametro != null && parametro.id != 0)
+                TipoNodo tipoNodo = JsonSerializer.Deserialize<TipoNodo>(body);
+                if (tipoNodo != null && tipoNodo.id != 0)
                 {
-                    TipoNodo anterior = dbContext.general_tiposnodos.FirstOrDefault(r => r.id.Equals(parametro.id));
+                    TipoNodo anterior = dbContext.general_tiposnodos.FirstOrDefault(r => r.id.Equals(tipoNodo.id));
                     if (anterior != null)
                     {
                         anterior.fechaModificacion = DateTime.Now;

@@ -22,10 +22,10 @@ namespace Primitiva.BusinessLogicTipoNodo
             try
             {
 
-                TipoNodoItem parametro = JsonSerializer.Deserialize<TipoNodoItem>(body);
-                if(parametro != null && parametro.id != 0 )
+                TipoNodoItem item = JsonSerializer.Deserialize<TipoNodoItem>(body);
+                if(item != null && item.id != 0 )
                 {
-                    TipoNodoItem anterior = dbContext.general_tiposnodos_items.FirstOrDefault(r => r.id.Equals(parametro.id));
+                    TipoNodoItem anterior = dbContext.general_tiposnodos_items.FirstOrDefault(r => r.id.Equals(item.id));
                     if (anterior != null)
                     {
                         anterior.fechaModificacion = DateTime.Now;

@@ -22,19 +22,19 @@ namespace Primitiva.BusinessLogicTipoNodo
             try
             {
 
-                TipoNodo parametro = JsonSerializer.Deserialize<TipoNodo>(body);
-                if (parametro != null && parametro.id != 0)
+                TipoNodo tipoNodo = JsonSerializer.Deserialize<TipoNodo>(body);
+                if (tipoNodo != null && tipoNodo.id != 0)
                 {
-                    TipoNodo anterior = dbContext.general_tiposnodos.FirstOrDefault(r => r.id.Equals(parametro.id));
+                    TipoNodo anterior = dbContext.general_tiposnodos.FirstOrDefault(r => r.id.Equals(tipoNodo.id));
                     if (anterior != null)
                     {
-                        anterior.colorFondo = parametro.colorFondo;
-                        anterior.colorFrente = parametro.colorFrente;
-                        anterior.imagen = parametro.imagen;
-                        anterior.nombre = parametro.nombre;
-                        anterior.tipoNodo = parametro.tipoNodo;
-                        anterior.tipoNodoFuncional = parametro.tipoNodoFuncional;
-                        anterior.titulo = parametro.titulo;
+                        anterior.colorFondo = tipoNodo.colorFondo;
+                        anterior.colorFrente = tipoNodo.colorFrente;
+                        anterior.imagen = tipoNodo.imagen;
+                        anterior.nombre = tipoNodo.nombre;
+                        anterior.tipoNodo = tipoNodo.tipoNodo;
+                        anterior.tipoNodoFuncional = tipoNodo.tipoNodoFuncional;
+                        anterior.titulo = tipoNodo.titulo;
                         anterior.fechaModificacion = DateTime.Now;
                         anterior.fechaEliminacion = null;
                         dbContext.Entry(anterior).State = Microsoft.EntityFrameworkCore.EntityState.Modified;

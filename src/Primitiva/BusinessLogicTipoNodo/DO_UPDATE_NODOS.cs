@@ -22,19 +22,19 @@ namespace Primitiva.BusinessLogicTipoNodo
             try
             {
 
-                TipoNodoItem parametro = JsonSerializer.Deserialize<TipoNodoItem>(body);
-                if(parametro != null && parametro.id != 0 )
+                TipoNodoItem item = JsonSerializer.Deserialize<TipoNodoItem>(body);
+                if(item != null && item.id != 0 )
                 {
-                    TipoNodoItem anterior = dbContext.general_tiposnodos_items.FirstOrDefault(r => r.id.Equals(parametro.id));
+                    TipoNodoItem anterior = dbContext.general_tiposnodos_items.FirstOrDefault(r => r.id.Equals(item.id));
                     if (anterior != null)
                     {
-                        anterior.descripcion = parametro.descripcion;
-                        anterior.idPrimitiva = parametro.idPrimitiva;
-                        anterior.idTemplate = parametro.idTemplate;
-                        anterior.nombre = parametro.nombre;
-                        anterior.tipoNodo = parametro.tipoNodo;
-                        anterior.tipoNodoFuncional = parametro.tipoNodoFuncional;
-                        anterior.titulo = parametro.titulo;
+                        anterior.descripcion = item.descripcion;
+                        anterior.idPrimitiva = item.idPrimitiva;
+                        anterior.idTemplate = item.idTemplate;
+                        anterior.nombre = item.nombre;
+                        anterior.tipoNodo = item.tipoNodo;
+                        anterior.tipoNodoFuncional = item.tipoNodoFuncional;
+                        anterior.titulo = item.titulo;
                         anterior.fechaModificacion = DateTime.Now;
                         anterior.fechaEliminacion = null;
                         dbContext.Entry(anterior).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
