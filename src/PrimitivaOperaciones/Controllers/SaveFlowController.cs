@@ -259,10 +259,10 @@ namespace PrimitivaOperaciones.Controllers
                                         foreach (var field in nodeBasic.data.fields)
                                         {
                                             //Buscar si existe
-                                            OperacionNodoTemplateParametro operacionNodoPrimitivaParametro = dbContext.operaciones_nodos_templates_parametros.FirstOrDefault(onpp => onpp.idOperacionNodo.Equals(nodoFinal.id) && onpp.id.Equals(field.id));
-                                            if (operacionNodoPrimitivaParametro == null)
+                                            OperacionNodoTemplateParametro operacionNodoTemplateParametro = dbContext.operaciones_nodos_templates_parametros.FirstOrDefault(onpp => onpp.idOperacionNodo.Equals(nodoFinal.id) && onpp.id.Equals(field.id));
+                                            if (operacionNodoTemplateParametro == null)
                                             {
-                                                OperacionNodoTemplateParametro operacionNodoPrimitivaParametroNew = new OperacionNodoTemplateParametro()
+                                                OperacionNodoTemplateParametro operacionNodoTemplateParametroNew = new OperacionNodoTemplateParametro()
                                                 {
                                                     idOperacionNodo = nodoFinal.id,
                                                     idTemplateParametro = field.idParametro,
@@ -290,27 +290,27 @@ namespace PrimitivaOperaciones.Controllers
                                                     dbContext.SaveChanges();
                                                     dbContext.Entry(transformador).Reload();
 
-                                                    operacionNodoPrimitivaParametroNew.idTransformador = transformador.id;
+                                                    operacionNodoTemplateParametroNew.idTransformador = transformador.id;
                                                 }
                                                 else
                                                 {
-                                                    operacionNodoPrimitivaParametroNew.idTransformador = null;
+                                                    operacionNodoTemplateParametroNew.idTransformador = null;
                                                 }
 
-                                                dbContext.operaciones_nodos_templates_parametros.Add(operacionNodoPrimitivaParametroNew);
+                                                dbContext.operaciones_nodos_templates_parametros.Add(operacionNodoTemplateParametroNew);
                                                 dbContext.SaveChanges();
                                             }
 
                                             else
                                             {
                                                 //Actualizar campos
-                                                operacionNodoPrimitivaParametro.idOperacionNodo = nodoFinal.id;
-                                                operacionNodoPrimitivaParametro.idTemplateParametro = field.idParametro;
-                                                operacionNodoPrimitivaParametro.fechaModificacion = momentoOperacion;
-                                                operacionNodoPrimitivaParametro.fechaEliminacion = null;
+                                                operacionNodoTemplateParametro.idOperacionNodo = nodoFinal.id;
+                                                operacionNodoTemplateParametro.idTemplateParametro = field.idParametro;
+                                                operacionNodoTemplateParametro.fechaModificacion = momentoOperacion;
+                                                operacionNodoTemplateParametro.fechaEliminacion = null;
 
                                                 //2.a Save o delete transformador
-                                                if (operacionNodoPrimitivaParametro.idTransformador == null)
+                                                if (operacionNodoTemplateParametro.idTransformador == null)
                                                 {
                                                     //Aun no existe
                                                     //Guardar
@@ -332,20 +332,20 @@ namespace PrimitivaOperaciones.Controllers
                                                         dbContext.SaveChanges();
                                                         dbContext.Entry(transformador).Reload();
 
-                                                        operacionNodoPrimitivaParametro.idTransformador = transformador.id;
-                                                        dbContext.Entry(operacionNodoPrimitivaParametro).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+                                                        operacionNodoTemplateParametro.idTransformador = transformador.id;
+                                                        dbContext.Entry(operacionNodoTemplateParametro).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
                                                         dbContext.SaveChanges();
                                                     }
                                                     else
                                                     {
                                                         //Nada que guardar, update
-                                                        dbContext.Entry(operacionNodoPrimitivaParametro).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+                                                        dbContext.Entry(operacionNodoTemplateParametro).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
                                                         dbContext.SaveChanges();
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    Transformador transformador = dbContext.operaciones_transformadores.FirstOrDefault(ot => ot.id.Equals(operacionNodoPrimitivaParametro.idTransformador));
+                                                    Transformador transformador = dbContext.operaciones_transformadores.FirstOrDefault(ot => ot.id.Equals(operacionNodoTemplateParametro.idTransformador));
                                                     if (transformador != null)
                                                     {
                                                         //Ya existia
@@ -360,7 +360,7 @@ namespace PrimitivaOperaciones.Controllers
                                                             transformador.fechaModificacion = momentoOperacion;
                                                             transformador.fechaEliminacion = null;
 
-                                                            dbContext.Entry(operacionNodoPrimitivaParametro).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+                                                            dbContext.Entry(operacionNodoTemplateParametro).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
                                                             dbContext.SaveChanges();
 
                                                             dbContext.Entry(transformador).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
@@ -369,8 +369,8 @@ namespace PrimitivaOperaciones.Controllers
                                                         else
                                                         {
                                                             //Borrar
-                                                            operacionNodoPrimitivaParametro.idTransformador = null;
-                                                            dbContext.Entry(operacionNodoPrimitivaParametro).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+                                                            operacionNodoTemplateParametro.idTransformador = null;
+                                                            dbContext.Entry(operacionNodoTemplateParametro).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
                                                             dbContext.SaveChanges();
 
                                                             dbContext.operaciones_transformadores.Remove(transformador);
@@ -379,8 +379,8 @@ namespace PrimitivaOperaciones.Controllers
                                                     }
                                                     else
                                                     {
-                                                        operacionNodoPrimitivaParametro.idTransformador = null;
-                                                        dbContext.Entry(operacionNodoPrimitivaParametro).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+                                                        operacionNodoTemplateParametro.idTransformador = null;
+                                                        dbContext.Entry(operacionNodoTemplateParametro).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
                                                         dbContext.SaveChanges();
                                                     }
                                                 }
@@ -598,8 +598,8 @@ namespace PrimitivaOperaciones.Controllers
                     }
 
                     //Borrar trasnformadores que no se utilizan
-                    List<Transformador> transformadoreListA = dbContext.operaciones_transformadores.Where(ot => ot.idOperacion.Equals(idOperacion) && !ot.fechaModificacion.Equals(momentoOperacion)).ToList();
-                    dbContext.operaciones_transformadores.RemoveRange(transformadoreListA);
+                    List<Transformador> transformadorListA = dbContext.operaciones_transformadores.Where(ot => ot.idOperacion.Equals(idOperacion) && !ot.fechaModificacion.Equals(momentoOperacion)).ToList();
+                    dbContext.operaciones_transformadores.RemoveRange(transformadorListA);
                     dbContext.SaveChanges();
                     transaccion.Commit();
 
